@@ -21,6 +21,15 @@ public class UpdaterTests {
         return dir;
     }
 
+    // A QRHelper folder: qrupd.exe and an old QRHelper.exe of a few bytes.
+    static string QrFolder() {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        File.Copy(bin + "qrupd.exe", dir + "/qrupd.exe");
+        File.WriteAllText(dir + "/QRHelper.exe", "old");
+        return dir;
+    }
+
     // Runs the folder's exe under Mono; the output holds what the programs it starts print too.
     static string Run(string dir, string exe, string args) {
         var info = new ProcessStartInfo("mono", exe + " " + args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
@@ -81,5 +90,25 @@ public class UpdaterTests {
         Assert.Equal("old", File.ReadAllText(dir + "/WiSE.exe"));
         Assert.True(File.Exists(dir + "/etc/_WiSE.exe"));
         Assert.Equal(2, Directory.GetFiles(dir + "/etc").Length);
+    }
+
+    [Fact]
+    public void QrupdSwapsStagedHelperAndStartsIt() {
+        string dir = QrFolder();
+        File.Copy(bin + "app.exe", dir + "/QRHelper_UPD.exe");
+        string output = Run(dir, "qrupd.exe", "");
+        Assert.Equal(File.ReadAllBytes(bin + "app.exe"), File.ReadAllBytes(dir + "/QRHelper.exe"));
+        Assert.False(File.Exists(dir + "/QRHelper_UPD.exe"));
+        Assert.Contains("Update QRHelper\nStartup QRHelper\napp started with:", output);
+    }
+
+    [Fact]
+    public void QrupdStartsHelperUnchangedWithoutUpdate() {
+        string dir = QrFolder();
+        File.Copy(bin + "app.exe", dir + "/QRHelper.exe", true);
+        string output = Run(dir, "qrupd.exe", "");
+        Assert.Equal(File.ReadAllBytes(bin + "app.exe"), File.ReadAllBytes(dir + "/QRHelper.exe"));
+        Assert.DoesNotContain("Update QRHelper", output);
+        Assert.Contains("Startup QRHelper\napp started with:", output);
     }
 }
