@@ -37,8 +37,10 @@ namespace upd {
 
                         // The old executable is deleted only when the wait ended before the limit;
                         // otherwise the staged copy is removed and upd.fail is written.
-                        if (File.Exists(fullDir + @"\WiSE.exe") && tries < 15) {
-                            File.Delete(fullDir + @"\WiSE.exe");
+                        if (tries < 15) {
+                            if (File.Exists(fullDir + @"\WiSE.exe")) {
+                                File.Delete(fullDir + @"\WiSE.exe");
+                            }
                         } else {
                             if (File.Exists(fullDir + @"\etc\_WiSE.exe")) {
                                 File.Delete(fullDir + @"\etc\_WiSE.exe");
@@ -54,7 +56,7 @@ namespace upd {
                             Environment.Exit(0);
                         }
 
-                        File.Create(fullDir + @"\etc\upd.ok");
+                        File.Create(fullDir + @"\etc\upd.ok").Close();
                         File.Delete(fullDir + @"\etc\upd.lock");
 
                         Process p3 = new Process();
