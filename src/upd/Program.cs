@@ -38,9 +38,7 @@ namespace upd {
                         // The old executable is deleted only when the wait ended before the limit;
                         // otherwise the staged copy is removed and upd.fail is written.
                         if (tries < 15) {
-                            if (File.Exists(fullDir + @"\WiSE.exe")) {
-                                File.Delete(fullDir + @"\WiSE.exe");
-                            }
+                            File.Delete(fullDir + @"\WiSE.exe");
                         } else {
                             if (File.Exists(fullDir + @"\etc\_WiSE.exe")) {
                                 File.Delete(fullDir + @"\etc\_WiSE.exe");
