@@ -59,6 +59,7 @@ public class UpdaterTests {
     [Fact]
     public void WaitsForWiseToCloseThenSwaps() {
         string dir = WiseFolder(true);
+        File.Delete(dir + "/WiSE.exe"); // the staged copy is installed even with no old WiSE.exe
         using (Wise(dir, 2)) {
             string output = Run(dir, "upd.exe", "-updater");
             Assert.Contains("Current physical memory", output);
