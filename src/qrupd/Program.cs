@@ -10,7 +10,6 @@ namespace UPD
         {
             string proc = "QRHelper.exe";
             string file = "QRHelper_UPD.exe";
-            string asse = proc;
 
             // Old exe is deleted only when a new one exists, so a missing download never leaves
             // the helper removed; File.Move would throw if the target still existed.
@@ -22,14 +21,14 @@ namespace UPD
             if (File.Exists(file))
             {
                 Console.WriteLine("Update QRHelper");
-                File.Move(file, asse);
+                File.Move(file, proc);
             }
             
             // Runs whether or not an update happened.
-            if (File.Exists(asse))
+            if (File.Exists(proc))
             {
                 Console.WriteLine("Startup QRHelper");
-                Process.Start(asse);
+                Process.Start(proc);
             }
             
         }
